@@ -220,8 +220,8 @@ public class Story : MonoBehaviour {
 	string GetRose (float heading) {
 
 
-		string[] reses = {"North", "Northeast", "East", "Southeast", "South", "Southwest", "West", "Northwest", "North"};
-		return reses[Mathf.RoundToInt(heading/45)];
+		string[] roses = {"North", "Northeast", "East", "Southeast", "South", "Southwest", "West", "Northwest", "North"};
+		return roses[Mathf.RoundToInt(heading/45)];
 	}
 
 	// Update is called once per frame

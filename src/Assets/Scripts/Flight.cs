@@ -280,8 +280,7 @@ public class Flight : MonoBehaviour {
 		x = (-0.5f + Mathf.PerlinNoise(Time.time * perlinScale, 0f)) * perlinHeightVSSpeed.Evaluate(ForwardSpeed);
 		z = (-0.5f + Mathf.PerlinNoise(0f, Time.time * perlinScale)) * perlinHeightVSSpeed.Evaluate(ForwardSpeed);
 
-		Vector3 retVelocity = new Vector3(0f, x, z);
-		rockingPivot.localEulerAngles = retVelocity * 1;
+		rockingPivot.localEulerAngles = new Vector3(0f, x, z);
 	}
 
 	void OnCollisionEnter(Collision col) {
@@ -363,7 +362,7 @@ public class Flight : MonoBehaviour {
 
 		// spawn crash tenders
 		for (int i = 0; i < Random.Range(3, 6); i++) {
-			Vector3 randPos = (Vector3)Random.insideUnitCircle;
+			Vector3 randPos = Random.insideUnitCircle;
 			randPos.z = randPos.y;
 			randPos.y = 0;
 

@@ -9,7 +9,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of GAME.md through level 0 as the example builds it, then the rules the jobs rest on.
+// One test a job of the game through level 0 as the example builds it, then the rules the jobs rest on.
 public class GameTests {
 	// the README's landing on seed 5: both engines, a shake (26 to 26.8 s), a dip (35 s), engines off (38 s), F1
 	static readonly string[] land = File.ReadAllLines("land.keys");
